@@ -69,7 +69,7 @@ namespace GARMERO.Animation
                 // one full play skips this, but exit callbacks run either way.
                 if (stateInfo.normalizedTime >= 1)
                 {
-                    foreach (var item in animationEventer.Run_Update(stateInfo.fullPathHash, stateInfo.normalizedTime).Except(invoked_event))
+                    foreach (var item in animationEventer.Run_Update(stateInfo.fullPathHash, stateInfo.normalizedTime - cycle_count).Except(invoked_event))
                     {
                         item.action.Invoke();
                         invoked_event.Add(item);
