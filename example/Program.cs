@@ -32,9 +32,9 @@ Play("Base Layer.Attack", false, 10);
 // One frame each tenth of a play; the state is left at frame `exit`, where no update runs.
 void Play(string name, bool loop, int exit)
 {
-    Console.WriteLine($"{name} (hash {Animator.StringToHash(name)}, {(loop ? "looping" : "one-shot")})");
     var state = new AnimationEventerState();
     var info = new AnimatorStateInfo { fullPathHash = Animator.StringToHash(name), loop = loop };
+    Console.WriteLine($"{name} (hash {info.fullPathHash}, {(loop ? "looping" : "one-shot")})");
     frame_time = 0;
     state.OnStateEnter(animator, info, 0);
     for (int frame = 0; frame < exit; frame++)
