@@ -10,7 +10,7 @@ namespace GARMERO.Animation
         public Animator m_animator;
         private int m_animator_instanceID;
         private int max_layer;
-        List<int> preaniamtion = new();
+        List<int> preanimation = new();
         private float time_;
         /// <summary>
         /// Keeps only the seven most recent state hashes. At count 7 the oldest is dropped before
@@ -18,8 +18,8 @@ namespace GARMERO.Animation
         /// </summary>
         public void AddPreAnimation(int statehashname)
         {
-            if (preaniamtion.Count > 6) preaniamtion.RemoveAt(0);
-            preaniamtion.Add(statehashname);
+            if (preanimation.Count > 6) preanimation.RemoveAt(0);
+            preanimation.Add(statehashname);
         }
         /// <summary>
         /// Returns the last hash passed to AddPreAnimation, or -1 if there is none yet.
@@ -28,8 +28,8 @@ namespace GARMERO.Animation
         /// </summary>
         public int GetPreAnimationname()
         {
-            if (preaniamtion.Count <= 0) return -1;
-            return preaniamtion[preaniamtion.Count - 1];
+            if (preanimation.Count <= 0) return -1;
+            return preanimation[preanimation.Count - 1];
         }
         private Dictionary<int, Hashname_AnimationEvent> layer_invoked_event = new();
 
@@ -62,11 +62,11 @@ namespace GARMERO.Animation
         public void Run_AnimationEvent_Between(int fullPathHash, float normalizedTime_)
         {
             var animationEvent_Between_events = Enumerable.Empty<AnimationEvent_Between>();
-            foreach (var animationEvent_Between in animationEvent_Betweens)
+            foreach (var item in animationEvent_Betweens)
             {
-                if (animationEvent_Between.Value.ContainsKey(fullPathHash))
+                if (item.Value.ContainsKey(fullPathHash))
                 {
-                    animationEvent_Between_events = animationEvent_Between_events.Union(animationEvent_Between.Value[fullPathHash]);
+                    animationEvent_Between_events = animationEvent_Between_events.Union(item.Value[fullPathHash]);
                 }
             }
             foreach (var item in animationEvent_Between_events)
@@ -80,7 +80,7 @@ namespace GARMERO.Animation
         /// <summary>
         /// For Continous Animation Clip
         /// </summary>
-        private Dictionary<int, Dictionary<int, List<Action>>> animationevents_interrupt = new();
+        private Dictionary<int, Dictionary<int, List<Action>>> animationevents_exit = new();
         /// <summary>
         /// For Continous Animation Clip
         /// </summary>
@@ -160,15 +160,15 @@ namespace GARMERO.Animation
         public void Add_Exit_Event(int game_object_instanceid, string animation_fullname_, Action action_)
         {
             int hash = Animator.StringToHash(animation_fullname_);
-            if (!animationevents_interrupt.ContainsKey(game_object_instanceid))
+            if (!animationevents_exit.ContainsKey(game_object_instanceid))
             {
-                animationevents_interrupt.Add(game_object_instanceid, new());
+                animationevents_exit.Add(game_object_instanceid, new());
             }
-            if (!animationevents_interrupt[game_object_instanceid].ContainsKey(hash))
+            if (!animationevents_exit[game_object_instanceid].ContainsKey(hash))
             {
-                animationevents_interrupt[game_object_instanceid].Add(hash, new());
+                animationevents_exit[game_object_instanceid].Add(hash, new());
             }
-            animationevents_interrupt[game_object_instanceid][hash].Add(action_);
+            animationevents_exit[game_object_instanceid][hash].Add(action_);
         }
         /// <summary>
         /// Uses the same merging as Run_Join_event. AnimationEventerState calls it after firing any
@@ -177,7 +177,7 @@ namespace GARMERO.Animation
         public void Run_Exit_event(int fullPathHash)
         {
             var actions = Enumerable.Empty<Action>();
-            foreach (var item in animationevents_interrupt)
+            foreach (var item in animationevents_exit)
             {
                 if (item.Value.ContainsKey(fullPathHash))
                 {
@@ -195,7 +195,7 @@ namespace GARMERO.Animation
         /// </summary>
         public void ClearAll()
         {
-            animationevents_interrupt?.Clear();
+            animationevents_exit?.Clear();
             animationevents?.Clear();
             animationevents_join?.Clear();
             animationEvent_Betweens?.Clear();
@@ -228,7 +228,7 @@ namespace GARMERO.Animation
         public void RemoveAnimationEvent_InstanceID(int GetInstanceID)
         {
             animationevents.Remove(GetInstanceID);
-            animationevents_interrupt.Remove(GetInstanceID);
+            animationevents_exit.Remove(GetInstanceID);
             animationevents_join.Remove(GetInstanceID);
             animationEvent_Betweens.Remove(GetInstanceID);
         }
@@ -237,11 +237,11 @@ namespace GARMERO.Animation
         /// <summary>
         /// Ensures a list exists for the id, so the Add methods can index it directly.
         /// </summary>
-        private void Judgeisnull(int animator)
+        private void Judgeisnull(int instanceid)
         {
-            if (!animationevents.ContainsKey(animator))
+            if (!animationevents.ContainsKey(instanceid))
             {
-                animationevents.Add(animator, new List<AnimationEvent>());
+                animationevents.Add(instanceid, new List<AnimationEvent>());
             }
         }
     }

@@ -35,8 +35,8 @@ namespace GARMERO.Animation
                     if (time >= 1) time = 1;
                     // Except reads invoked_event in full before yielding, so adding to it inside
                     // the loop is allowed.
-                    var clips = animationEventer.Run_Update(stateInfo.fullPathHash, time).Except(invoked_event);
-                    foreach (var item in clips)
+                    var events = animationEventer.Run_Update(stateInfo.fullPathHash, time).Except(invoked_event);
+                    foreach (var item in events)
                     {
                         item.action.Invoke();
                         invoked_event.Add(item);
@@ -51,8 +51,8 @@ namespace GARMERO.Animation
                 }
                 else
                 {
-                    var clips = animationEventer.Run_Update(stateInfo.fullPathHash, time).Except(invoked_event);
-                    foreach (var item in clips)
+                    var events = animationEventer.Run_Update(stateInfo.fullPathHash, time).Except(invoked_event);
+                    foreach (var item in events)
                     {
                         item.action.Invoke();
                         invoked_event.Add(item);
