@@ -214,7 +214,7 @@ namespace GARMERO.Animation
             IEnumerable<AnimationEvent> events = Enumerable.Empty<AnimationEvent>();
             foreach (var item in animationevents)
             {
-                events = events.Union(animationevents[item.Key]);
+                events = events.Union(item.Value);
             }
             return events.Where(p => p.animation_fullhashname == fullPathHash && p.normalizedTime <= animationNormaLizetime);
         }

@@ -14,8 +14,7 @@ namespace GARMERO.Animation
         private int cycle_count;
         public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
-            var m_AnimationEventer = animator.GetComponent<IAnimationEventer>();
-            animationEventer = m_AnimationEventer.AnimationEventer;
+            animationEventer = animator.GetComponent<IAnimationEventer>().AnimationEventer;
             animationEventer.Run_Join_event(stateInfo.fullPathHash);
             animationEventer.AddPreAnimation(stateInfo.fullPathHash);
             invoked_event = new();
